@@ -1,0 +1,7 @@
+namespace OutlookAddIn
+{
+    public class OutlookItem
+    {
+        public string Subject { get; set; }
+    }
+}

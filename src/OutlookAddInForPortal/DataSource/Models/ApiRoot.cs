@@ -1,0 +1,7 @@
+namespace OutlookAddInForPortal.DataSource.Models
+{
+    public class ApiRoot
+    {
+        public string Version { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace OutlookAddInForPortal.DataSource.Models
+{
+    public class MimerexModule
+    {
+        public string Name { get; set; }
+    }
+}

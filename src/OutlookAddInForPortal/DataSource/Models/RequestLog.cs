@@ -1,0 +1,7 @@
+namespace OutlookAddInForPortal.DataSource.Models
+{
+    public class RequestLog
+    {
+        public string Text { get; set; }
+    }
+}

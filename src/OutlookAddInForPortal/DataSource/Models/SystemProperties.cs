@@ -1,0 +1,7 @@
+namespace OutlookAddInForPortal.DataSource.Models
+{
+    public class SystemProperties
+    {
+        public string Name { get; set; }
+    }
+}
