@@ -3,9 +3,25 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Text;
+using Microsoft.Win32;
+using OutlookAddInForPortal.DataSource;
 
 namespace OutlookAddIn
 {
+    /// <summary>
+    /// The add-in that Outlook loads; on startup it connects to the portal named in the registry.
+    /// </summary>
+    public class ThisAddIn
+    {
+        internal IDataSourceClient dataSourceClient;
+
+        public void ThisAddIn_Startup(object sender, EventArgs e)
+        {
+            string portalUrl = Registry.LocalMachine.GetValueWOW64(@"SOFTWARE\OutlookAddInForPortal", "PortalUrl");
+            dataSourceClient = new DataSourceClient(portalUrl);
+        }
+    }
+
     /// <summary>
     /// WOW64 registry key access helper
     /// </summary>
