@@ -16,10 +16,16 @@
 
 static char *keys[MAX_KEYS]; /* an open key's handle is its index here, from 1 */
 
+/* The folder of an open key, or NULL for a handle that is not open. */
+static char *key_dir(int hKey)
+{
+    return hKey >= 1 && hKey < MAX_KEYS ? keys[hKey] : NULL;
+}
+
 static char *value_path(int hKey, const char *name)
 {
     static char path[4096];
-    if (hKey < 1 || hKey >= MAX_KEYS || !keys[hKey])
+    if (!key_dir(hKey))
         return NULL;
     snprintf(path, sizeof path, "%s/%s", keys[hKey], name);
     return path;
@@ -50,7 +56,7 @@ uint32_t RegOpenKeyEx(uintptr_t hKey, const char *lpSubKey, uint32_t ulOptions, 
 
 uint32_t RegCloseKey(int32_t hKey)
 {
-    if (!value_path(hKey, ""))
+    if (!key_dir(hKey))
         return ERROR_INVALID_HANDLE;
     free(keys[hKey]);
     keys[hKey] = NULL;
