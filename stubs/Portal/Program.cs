@@ -43,9 +43,9 @@ namespace Portal
                     bool post = context.Request.HttpMethod == "POST";
                     Ticket ticket = parts.Length > 2 && parts[1] == "tickets" && int.TryParse(parts[2], out int id) && id >= 1 && id <= tickets.Count ? tickets[id - 1] : null;
                     object answer = null;
-                    if (!post && data.ContainsKey(path))
+                    if (!post && data.TryGetValue(path, out JToken read))
                     {
-                        answer = data[path];
+                        answer = read;
                     }
                     else if (post && path == "api/messages")
                     {

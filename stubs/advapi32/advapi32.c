@@ -25,9 +25,10 @@ static char *key_dir(int hKey)
 static char *value_path(int hKey, const char *name)
 {
     static char path[4096];
-    if (!key_dir(hKey))
+    char *dir = key_dir(hKey);
+    if (!dir)
         return NULL;
-    snprintf(path, sizeof path, "%s/%s", keys[hKey], name);
+    snprintf(path, sizeof path, "%s/%s", dir, name);
     return path;
 }
 
