@@ -72,6 +72,11 @@ namespace OutlookAddIn
             // caller's lpType decides the conversion, not the stored type.
             UIntPtr inHive = GetRegHiveFromString(key.Name);
             byte[] result = GetRegKey64AsByteArray(inHive, subKey, RegSAM.WOW64_64Key, valueName);
+            // A missing key is reported as null, as GetValueWOW64 does.
+            if (result == null)
+            {
+                return null;
+            }
             switch (lpType)
             {
                 case Microsoft.Win32.RegistryValueKind.DWord:
@@ -81,7 +86,8 @@ namespace OutlookAddIn
                 case Microsoft.Win32.RegistryValueKind.QWord:
                     return BitConverter.ToInt64(result, 0);
                 case Microsoft.Win32.RegistryValueKind.String:
-                    string val = Encoding.UTF8.GetString(result);
+                    // The Unicode form of the query returns string data as UTF-16.
+                    string val = Encoding.Unicode.GetString(result);
                     // Terminating and padding NUL characters are stripped from the decoded text.
                     return val.Replace("\0", String.Empty);
                 default:
@@ -174,7 +180,7 @@ namespace OutlookAddIn
                     return null;
                 }
                 Microsoft.Win32.RegistryValueKind lpType = new Microsoft.Win32.RegistryValueKind();
-                uint lpcbData = 2048;
+                uint lpcbData = 1000;
                 byte[] result = new byte[1000];
                 // The first query mainly reports the stored size in lpcbData. The buffer is then
                 // reallocated to exactly that size and read again, so the returned array has no

@@ -31,10 +31,11 @@ public class RegistryWOW64Tests
     public void GetValue2ConvertsBytesByKind()
     {
         File.WriteAllBytes(Path.Combine(keyDir, "Count"), new byte[] { 0x2A, 0, 0, 0 });
-        File.WriteAllBytes(Path.Combine(keyDir, "Name"), new byte[] { (byte)'a', 0, (byte)'b', 0, 0, 0 });
+        File.WriteAllBytes(Path.Combine(keyDir, "Name"), new byte[] { (byte)'a', 0, 0xE9, 0, 0, 0 });
 
         Assert.Equal(42, Registry.LocalMachine.GetValueWOW642(Key, "Count", RegistryValueKind.DWord));
-        Assert.Equal("ab", Registry.LocalMachine.GetValueWOW642(Key, "Name", RegistryValueKind.String));
+        Assert.Equal("a\u00E9", Registry.LocalMachine.GetValueWOW642(Key, "Name", RegistryValueKind.String));
+        Assert.Null(Registry.CurrentUser.GetValueWOW642(Key, "Count", RegistryValueKind.DWord));
     }
 
     [Fact]
