@@ -212,7 +212,8 @@ namespace OutlookAddIn
                 }
                 // Non-string values are stored through their ToString() text.
                 System.Text.StringBuilder lpData = new System.Text.StringBuilder(Value != null ? Value.ToString() : null);
-                uint lpcbData = (uint)lpData.Length;
+                // The length is in bytes of the marshalled ANSI text, not in characters.
+                uint lpcbData = (uint)Encoding.Default.GetByteCount(lpData.ToString());
                 RegSetValueEx(hkey, inPropertyName, 0, lpType, lpData, lpcbData);
             }
             finally

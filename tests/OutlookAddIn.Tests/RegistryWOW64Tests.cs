@@ -42,8 +42,10 @@ public class RegistryWOW64Tests
     public void SetValueIsReadBack()
     {
         Registry.LocalMachine.SetValueWOW64(Key, "Port", 8080);
+        Registry.LocalMachine.SetValueWOW64(Key, "City", "Z\u00FCrich");
 
         Assert.Equal("8080", Registry.LocalMachine.GetValueWOW64(Key, "Port"));
+        Assert.Equal("Z\u00FCrich", Registry.LocalMachine.GetValueWOW64(Key, "City"));
     }
 
     [Fact]
