@@ -104,7 +104,7 @@ namespace OutlookAddIn
         public static void DeleteValueWOW64(this Microsoft.Win32.RegistryKey key, string subKey, string valueName)
         {
             UIntPtr inHive = GetRegHiveFromString(key.Name);
-            DeleteKey64(inHive, subKey, RegSAM.WOW64_64Key, valueName);
+            DeleteValue64(inHive, subKey, RegSAM.WOW64_64Key, valueName);
         }
 
         /// <summary>
@@ -225,7 +225,7 @@ namespace OutlookAddIn
             }
         }
 
-        private static void DeleteKey64(UIntPtr inHive, String keyName, RegSAM in32or64key, String propertyName)
+        private static void DeleteValue64(UIntPtr inHive, String keyName, RegSAM in32or64key, String propertyName)
         {
             int hkey = 0;
             try
